@@ -1,0 +1,7 @@
+namespace VisMobileUpdate.ViewModels
+{
+    public class AboutViewModel
+    {
+        public string Title { get; set; } = "About";
+    }
+}
