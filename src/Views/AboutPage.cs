@@ -81,7 +81,7 @@ namespace VisMobileUpdate.Views
         private async void OnCheckVersion(object sender, EventArgs e)
         {
             string packageName = "com.companyname.vismobile";
-            string apkUrl = "https://updates.example/VisMobile/visMobileApp.apk";
+            string apkUrl = clsCommon.UpdateServerUrl + "visMobileApp.apk";
             try
             {
                 await Task.Delay(400); UserDialogs.Instance.ShowLoading("Please wait...");
@@ -148,7 +148,7 @@ namespace VisMobileUpdate.Views
         private async Task<string> GetPublishedVersion()
         {
             string XMLversion = "";
-            string url = "https://updates.example/VisMobile/version.xml";
+            string url = clsCommon.UpdateServerUrl + "version.xml";
             try
             {
 
@@ -194,7 +194,7 @@ namespace VisMobileUpdate.Views
             string XMLversion = "";
             var _currentVersion = AppInfo.VersionString;
             var _currentBuild = AppInfo.BuildString;
-            string url = "https://updates.example/VisMobile/version.xml";
+            string url = clsCommon.UpdateServerUrl + "version.xml";
             try
             {
                 await Task.Delay(400); UserDialogs.Instance.ShowLoading("Please wait...");

@@ -19,7 +19,7 @@ namespace VisMobileUpdate.Host
         {
             var loop = new MainLoop();
             Page page = null;
-            loop.Run(() => page = Start());
+            loop.Run(() => page = Start(args[0]));
             Show(page);
             string command;
             while ((command = Console.ReadLine()) != null)
@@ -32,8 +32,10 @@ namespace VisMobileUpdate.Host
             }
         }
 
-        static Page Start()
+        static Page Start(string phone)
         {
+            clsCommon.UpdateServerUrl = Environment.GetEnvironmentVariable("VIS_UPDATE_SERVER") ?? clsCommon.UpdateServerUrl;
+            DependencyService.RegisterSingleton<IApkInstaller>(new Phone(phone));
             var platform = new Platform();
             Device.PlatformServices = platform;
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(platform);
