@@ -74,7 +74,7 @@ namespace VisMobileUpdate.Tests
         [Fact]
         public void Close_AnsweredNo_LeavesThePageAsItWas()
         {
-            var shown = Run("close\nNo\n").Split("(Exit page?) Are you sure to exit?\n[Yes] [No]?\n");
+            var shown = Run("close\nNo\n", "fr-FR").Split("(Exit page?) Are you sure to exit?\n[Yes] [No]?\n");
 
             Assert.Equal(2, shown.Length);
             Assert.StartsWith("== About", shown[1]);
@@ -103,7 +103,7 @@ namespace VisMobileUpdate.Tests
         }
 
         [Theory]
-        [InlineData("unreachable server", "update\n", "Published version: \n", "(Version) There is no new update", "1.0.0.1")]
+        [InlineData("unreachable server", "update\n", "(Published version) Connection refused", "(Version) There is no new update", "1.0.0.1")]
         [InlineData("version.xml", "", "(Published version) Data at the root level is invalid.", "Published version: \n", "1.0.0.1")]
         [InlineData("com.companyname.vismobile.apk", "update\nYes\n", "(Version) com.companyname.vismobile is not installed", "(Version) The app has been updated.", "1.0.0.2")]
         [InlineData("visMobileApp.apk", "update\nYes\n", "(Version) Response status code does not indicate success: 404", "", null)]

@@ -183,7 +183,7 @@ namespace VisMobileUpdate.Views
                 {
 
                     Console.WriteLine("Error downloading file: " + ex.Message);
-                    return null;
+                    throw;
                 }
             }
         }
@@ -214,7 +214,7 @@ namespace VisMobileUpdate.Views
             catch (Exception ex)
             {
                 UserDialogs.Instance.HideLoading();
-                Console.WriteLine("Error downloading file: " + ex.Message);
+                await Application.Current.MainPage.DisplayAlert("Version", ex.Message, "Ok");
 
             }
             finally
@@ -256,8 +256,8 @@ namespace VisMobileUpdate.Views
             Device.BeginInvokeOnMainThread(async () =>
             {
                 {
-                    var msg = lang == "en" ? "Are you sure to exit?" : "هل أنت تأكيد الخروج؟";
-                    var isProceed = await DisplayAlert(lang == "en" ? "Exit page?" : "خروج ؟", msg, "Yes", "No");
+                    var msg = clsCommon.IsArabic ? "هل أنت تأكيد الخروج؟" : "Are you sure to exit?";
+                    var isProceed = await DisplayAlert(clsCommon.IsArabic ? "خروج ؟" : "Exit page?", msg, "Yes", "No");
                     if (isProceed)
                     {
                         try
