@@ -43,7 +43,7 @@ namespace VisMobileUpdate.Views
         {
             try
             {
-                await GerVersions();
+                await GetVersions();
             }
             catch (Exception ex)
             { }
@@ -73,9 +73,9 @@ namespace VisMobileUpdate.Views
 
 
         }
-        private async Task GerVersions()
+        private async Task GetVersions()
         {
-            lblCurrentVer.Text = await GetMyVerion();
+            lblCurrentVer.Text = await GetMyVersion();
             lblPublishVer.Text = await GetPublishedVersion();
         }
         private async void OnCheckVersion(object sender, EventArgs e)
@@ -86,7 +86,7 @@ namespace VisMobileUpdate.Views
             {
                 await Task.Delay(400); UserDialogs.Instance.ShowLoading("Please wait...");
 
-                currentVer = await GetMyVerion();
+                currentVer = await GetMyVersion();
                 publishedVer = await GetPublishedVersion();
 
                 UserDialogs.Instance.HideLoading();
@@ -129,7 +129,7 @@ namespace VisMobileUpdate.Views
                 UserDialogs.Instance.HideLoading();
             }
         }
-        private async Task<string> GetMyVerion()
+        private async Task<string> GetMyVersion()
         {
             try
             {
@@ -243,7 +243,7 @@ namespace VisMobileUpdate.Views
 
         private async void OnCurrentVerClicked(object sender, EventArgs e)
         {
-            lblCurrentVer.Text = (await GetMyVerion());
+            lblCurrentVer.Text = (await GetMyVersion());
         }
 
         private async void OnPublishVerClicked(object sender, EventArgs e)
