@@ -59,8 +59,7 @@ namespace VisMobileUpdate.Views
                 ServerDataName = vis_Settings.visServerDataName;
                 SqlName = vis_Settings.visSqlName;
                 SqlPassword = vis_Settings.visSqlPassword;
-                string sch = vis_Settings.visIntSecurity;
-                MyIntSecurity = sch == "1" ? true : false;
+                MyIntSecurity = vis_Settings.visIntSecurity == "1" ? true : false;
                 UserName = vis_Settings.visUserName;
             }
         }
@@ -243,12 +242,12 @@ namespace VisMobileUpdate.Views
 
         private async void OnCurrentVerClicked(object sender, EventArgs e)
         {
-            lblCurrentVer.Text = (await GetMyVersion());
+            lblCurrentVer.Text = await GetMyVersion();
         }
 
         private async void OnPublishVerClicked(object sender, EventArgs e)
         {
-            lblPublishVer.Text = (await GetPublishedVersion());
+            lblPublishVer.Text = await GetPublishedVersion();
 
         }
         void OnExitCommand(object sender, System.EventArgs e)
